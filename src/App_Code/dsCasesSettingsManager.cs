@@ -175,7 +175,7 @@ using System.Text.RegularExpressions;
             foreach (XmlNode subNode in curNode.ChildNodes)
             {
                 caseStatus = statusSettings.Add();
-                caseStatus.Mail = StrToBool(subNode["Show"].InnerText);
+                caseStatus.Mail = StrToBool(subNode["Mail"].InnerText);
                 caseStatus.Template = subNode["Template"].InnerText;
                 caseStatus.Comment = StrToBool(subNode["Comment"].InnerText);
                 caseStatus.Log = StrToBool(subNode["Log"].InnerText);

@@ -1,0 +1,13 @@
+public enum CaseType
+{
+    DS_CASE_TYPE_GENERAL,
+    DS_CASE_TYPE_SUPPORT,
+    DS_CASE_TYPE_PURCHASE,
+    DS_CASE_TYPE_CHANGE,
+    DS_CASE_TYPE_PROBLEM,
+    DS_CASE_TYPE_INCIDENT
+}
+public enum ChangeLogAction
+{
+    DS_LOG_CHANGE
+}
