@@ -11,18 +11,15 @@ public class PageBaseTests : IClassFixture<Site>
         return Regex.Match(page, "id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
     }
 
-    private static HttpWebResponse Send(string url, string form)
+    private static HttpWebResponse Post(string url, string form)
     {
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Site.Url + url);
         request.AllowAutoRedirect = false;
-        if (form != null)
+        request.Method = "POST";
+        request.ContentType = "application/x-www-form-urlencoded";
+        using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
         {
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
-            {
-                writer.Write(form);
-            }
+            writer.Write(form);
         }
         return (HttpWebResponse)request.GetResponse();
     }
@@ -30,15 +27,10 @@ public class PageBaseTests : IClassFixture<Site>
     private static string BackFrom(string referrer)
     {
         string url = "default.aspx?ref=" + Uri.EscapeDataString(referrer);
-        string page;
-        using (HttpWebResponse response = Send(url, null))
-        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-        {
-            page = reader.ReadToEnd();
-        }
+        string page = new WebClient().DownloadString(Site.Url + url);
         string form = "__VIEWSTATE=" + Uri.EscapeDataString(Field(page, "__VIEWSTATE")) +
             "&__EVENTVALIDATION=" + Uri.EscapeDataString(Field(page, "__EVENTVALIDATION")) + "&btnBack=Back";
-        using (HttpWebResponse response = Send(url, form))
+        using (HttpWebResponse response = Post(url, form))
         {
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
             return response.Headers["Location"];
