@@ -50,5 +50,6 @@ public class PageBaseTests : IClassFixture<Site>
     {
         Assert.Equal("/default.aspx?x=1", BackFrom("/default.aspx?x=1"));
         Assert.Equal("/default.aspx", BackFrom("http://example.org/x"));
+        Assert.Equal("/x", BackFrom("/x"));
     }
 }

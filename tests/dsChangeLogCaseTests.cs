@@ -84,6 +84,10 @@ public class dsChangeLogCaseTests : IClassFixture<SqlServerStandIn>
         Guid caseUniqueID = AddCase(1, "0, 1, 42, 'jdoe', 1, 3, 1, 2, 'helpdesk'");
         dsChangeLogCase log = new dsChangeLogCase(1);
         log.ConnectionString = SqlServerStandIn.ConnectionString;
+        string query = log.Table.QueryString;
+        log.Table.QueryString = query.Replace("FROM Cases", "FROM Missing");
+        log.Init();
+        log.Table.QueryString = query;
         log.Init();
         SqlServerStandIn.Execute("UPDATE Cases SET CaseStatus = 2, CaseAssignedTo = 'mary' WHERE CaseID = 1");
         log.Log();

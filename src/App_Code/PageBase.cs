@@ -16,7 +16,7 @@ public class PageBase : System.Web.UI.Page
         FReferrer = this.Request.Params["ref"];
         if (FReferrer != null && FReferrer != "")
         {
-            string sLast = FReferrer.Substring(FReferrer.Length - 5, 5);
+            string sLast = FReferrer.Substring(Math.Max(FReferrer.Length - 5, 0));
             if (!IsLocalUrl(FReferrer))
             {
                 FReferrer = null;

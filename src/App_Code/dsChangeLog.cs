@@ -41,7 +41,6 @@ public class dsChangeLog
             catch (Exception exp)
             {
                 string msg = exp.Message;
-                this.connectionString = msg;
             }
         }
     }
