@@ -16,7 +16,6 @@ public class PageBase : System.Web.UI.Page
         FReferrer = this.Request.Params["ref"];
         if (FReferrer != null && FReferrer != "")
         {
-            string sLast = FReferrer.Substring(Math.Max(FReferrer.Length - 5, 0));
             if (!IsLocalUrl(FReferrer))
             {
                 FReferrer = null;
@@ -164,18 +163,17 @@ public class PageBase : System.Web.UI.Page
             string classname = myType.Name;
             if (t == "System.Web.UI.WebControls.Panel" || t == "System.Web.UI.WebControls.ContentPlaceHolder" || t == "System.Web.UI.WebControls.FormView"  || t == "System.Web.UI.WebControls.Table")
             {
-                Translate((Control)tc, LangID, classname );
+                Translate(tc, LangID, classname );
             }
             else if (t == "System.Web.UI.WebControls.Label" || t == "System.Web.UI.WebControls.Button" || t == "System.Web.UI.WebControls.CheckBox" || t == "System.Web.UI.WebControls.LinkButton" || t == "System.Web.UI.WebControls.HyperLink" || t == "System.Web.UI.WebControls.CustomValidator" || t == "System.Web.UI.WebControls.GridView")
             {
                 WebControl myobj = (WebControl)tc;
                 string sID = myobj.ID;
                 string x;
-                string sLang = LangID;
 
                 try
                 {
-                    x = (string)GetGlobalResourceObject(sLang, classname + "_" + sID);
+                    x = (string)GetGlobalResourceObject(LangID, classname + "_" + sID);
                 }
                 catch
                 {
