@@ -40,7 +40,6 @@ public class dsChangeLog
             }
             catch (Exception exp)
             {
-                string msg = exp.Message;
             }
         }
     }
@@ -101,7 +100,6 @@ public class dsChangeLog
                 }
                 catch (Exception exp)
                 {
-                    string msg = exp.Message;
                 }
             }
         }

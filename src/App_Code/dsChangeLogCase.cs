@@ -48,7 +48,6 @@ public class dsChangeLogCase : dsChangeLog
                 }
                 catch (Exception exp)
                 {
-                    string msg = exp.Message;
                 }
             }
             this.Table.FieldByName("CasePriority").value = (short)0;
