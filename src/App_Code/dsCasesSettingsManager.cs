@@ -117,15 +117,15 @@ using System.Text.RegularExpressions;
             Regex rg;
             aFraze = keywords.Split(';');
             words = Regex.Split(text, @"\s+");
-            bool findError = false;
+            bool phraseFound = false;
             int frazeIndex = 0;
-            while (!findError && frazeIndex < aFraze.Length)
+            while (!phraseFound && frazeIndex < aFraze.Length)
             {
                 string Fraze = aFraze[frazeIndex];
                 aKeyWords = Fraze.Split(',');
                 int keywordsIndex = 0;
-                bool endList = true;
-                while (endList && keywordsIndex < aKeyWords.Length)
+                bool keywordsFound = true;
+                while (keywordsFound && keywordsIndex < aKeyWords.Length)
                 {
                     int wordsIndex = 0;
                     bool found = false;
@@ -135,13 +135,13 @@ using System.Text.RegularExpressions;
                         rg = new Regex(keyRule, RegexOptions.IgnoreCase);
                         found = rg.IsMatch(words[wordsIndex]);
                     }
-                    endList = found;
-                    if (endList) keywordsIndex++;
+                    keywordsFound = found;
+                    if (keywordsFound) keywordsIndex++;
                 }
-                findError = endList;
-                if (!findError) frazeIndex++;
+                phraseFound = keywordsFound;
+                if (!phraseFound) frazeIndex++;
             }
-            return findError;
+            return phraseFound;
         }
         private string KeywordToRegEx(string keyword)
         {
@@ -229,9 +229,9 @@ using System.Text.RegularExpressions;
     {
         public dsCaseSettings Add()
         {
-            dsCaseSettings statusSettings = new dsCaseSettings();
-            base.Add(statusSettings);
-            return statusSettings;
+            dsCaseSettings caseSettings = new dsCaseSettings();
+            base.Add(caseSettings);
+            return caseSettings;
         }
     }
     public class dsCaseSettings
